@@ -1,0 +1,28 @@
+using Microsoft.Extensions.Configuration;
+using Volo.Abp.DependencyInjection;
+using Volo.Abp.ObjectExtending;
+
+namespace Zaltavan.EC.Payments.FreePay;
+
+public class FreePayPaymentGatewayConfiguration : IPaymentGatewayConfiguration, ITransientDependency
+{
+    private readonly IConfiguration Configuration;
+
+    public FreePayPaymentGatewayConfiguration(IConfiguration configuration)
+    {
+        Configuration = configuration;
+    }
+
+    public SubscriptionPaymentGatewayType GatewayType => SubscriptionPaymentGatewayType.FreePay;
+
+    /// <summary>
+    /// Read from configuration on every access, not cached, so a reloaded value takes effect on
+    /// existing instances.
+    /// </summary>
+    public bool IsActive => Configuration["Payments:FreePay:IsActive"].To<bool>();
+
+    /// <summary>
+    /// Only one-off payments go through this gateway.
+    /// </summary>
+    public bool SupportsRecurringPayments => false;
+}
