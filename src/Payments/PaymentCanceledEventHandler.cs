@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using EasyAbp.PaymentService.Orders;
 using EasyAbp.PaymentService.Payments;
 using IObjectMapper = Volo.Abp.ObjectMapping.IObjectMapper;
 using Volo.Abp.Data;
@@ -10,7 +9,6 @@ using Volo.Abp.EventBus.Distributed;
 using Volo.Abp.Timing;
 using Volo.Abp.Uow;
 using Volo.Abp.MultiTenancy;
-using EasyAbp.PaymentService.Prepayment;
 
 namespace Zaltavan.EC.Payments;
 

@@ -8,9 +8,7 @@ using Volo.Abp.MultiTenancy;
 using Volo.Abp.Timing;
 using Volo.Abp.Uow;
 using IObjectMapper = Volo.Abp.ObjectMapping.IObjectMapper;
-using EasyAbp.PaymentService.Orders;
 using EasyAbp.PaymentService.Payments;
-using EasyAbp.PaymentService.Prepayment;
 
 namespace Zaltavan.EC.Payments;
 

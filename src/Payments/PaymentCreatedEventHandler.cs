@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using EasyAbp.PaymentService.Orders;
 using IObjectMapper = Volo.Abp.ObjectMapping.IObjectMapper;
 using Volo.Abp.Data;
 using Volo.Abp.DependencyInjection;
@@ -11,7 +10,6 @@ using Volo.Abp.Timing;
 using Volo.Abp.Uow;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.Domain.Entities.Events.Distributed;
-using EasyAbp.PaymentService.Prepayment;
 
 namespace Zaltavan.EC.Payments;
 

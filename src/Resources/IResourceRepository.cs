@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Volo.Abp.Domain.Repositories;
+using Zaltavan.EC.Subscriptions;
 
 namespace Zaltavan.EC.Resources;
 

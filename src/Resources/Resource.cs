@@ -1,7 +1,7 @@
 using System;
 using JetBrains.Annotations;
 using Zaltavan.EC.Payments;
-using Zaltavan.FM.Domain;
+using Zaltavan.EC.Subscriptions;
 using Volo.Abp;
 using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.MultiTenancy;

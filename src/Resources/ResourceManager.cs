@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Domain.Services;
+using Zaltavan.EC.Subscriptions;
 
 namespace Zaltavan.EC.Resources;
 

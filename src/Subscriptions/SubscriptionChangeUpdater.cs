@@ -1,14 +1,12 @@
 using Microsoft.Extensions.Logging;
 using System;
 using System.Threading.Tasks;
-using Volo.Abp.Clients;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.EventBus.Distributed;
 using Volo.Abp.Identity;
 using Volo.Abp.Linq;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.Uow;
-using Volo.Abp.Users;
 
 namespace Zaltavan.EC.Subscriptions;
 

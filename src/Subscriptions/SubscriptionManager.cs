@@ -217,7 +217,7 @@ public class SubscriptionManager(ISubscriptionRepository subscriptionRepository,
     {
         using (_currentTenant.Change(tenantId))
         {
-            var userResource = await _subscriptionRepository.GetCountAsync(resourceId: resourceId, userId: userId);
+            var userResource = await _subscriptionRepository.GetCountAsync(resourceId: resourceId, appUserId: userId);
 
             if (userResource > 0)
             {

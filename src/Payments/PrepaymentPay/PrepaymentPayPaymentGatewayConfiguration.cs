@@ -1,6 +1,6 @@
+using System;
 using Microsoft.Extensions.Configuration;
 using Volo.Abp.DependencyInjection;
-using Volo.Abp.ObjectExtending;
 
 namespace Zaltavan.EC.Payments.PrepaymentPay;
 

@@ -1,0 +1,5 @@
+namespace Zaltavan.EC.FaceToFacePays;
+
+public enum PaymentStatus
+{
+}

@@ -1,0 +1,10 @@
+namespace Zaltavan.EC.Payments;
+
+public interface IPaymentGatewayConfiguration
+{
+    SubscriptionPaymentGatewayType GatewayType { get; }
+
+    bool IsActive { get; }
+
+    bool SupportsRecurringPayments { get; }
+}

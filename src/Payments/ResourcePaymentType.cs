@@ -1,0 +1,12 @@
+namespace Zaltavan.EC.Payments;
+
+public enum ResourcePaymentType
+{
+    Buy,
+    Grant,
+    Exchange,
+    Package,
+    Course,
+    DurationRenew,
+    CountRenew
+}

@@ -1,0 +1,10 @@
+namespace Zaltavan.EC.Payments;
+
+public enum SubscriptionPaymentGatewayType
+{
+    AliPay,
+    WeChatPay,
+    FaceToFacePay,
+    FreePay,
+    EasyAbpPrepaymentPay
+}

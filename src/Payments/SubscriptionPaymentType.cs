@@ -1,0 +1,5 @@
+namespace Zaltavan.EC.Payments;
+
+public enum SubscriptionPaymentType
+{
+}

@@ -1,0 +1,7 @@
+namespace Zaltavan.EC.Subscriptions;
+
+public enum EndSubscriptionResult
+{
+    EndOnly,
+    ReCreateOrUpdateSubscription
+}

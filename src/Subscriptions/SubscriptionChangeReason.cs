@@ -1,0 +1,9 @@
+namespace Zaltavan.EC.Subscriptions;
+
+public enum SubscriptionChangeReason
+{
+    Renewal,
+    Upgrade,
+    TimeReached,
+    CloseDueToClassLeaving
+}

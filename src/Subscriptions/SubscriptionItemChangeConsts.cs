@@ -1,0 +1,6 @@
+namespace Zaltavan.EC.Subscriptions;
+
+public static class SubscriptionItemChangeConsts
+{
+    public const int MaxRemarkLength = 256;
+}

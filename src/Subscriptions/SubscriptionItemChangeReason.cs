@@ -1,0 +1,5 @@
+namespace Zaltavan.EC.Subscriptions;
+
+public enum SubscriptionItemChangeReason
+{
+}

@@ -1,0 +1,9 @@
+namespace Zaltavan.EC.Subscriptions;
+
+public enum SubscriptionItemStatus
+{
+    Published,
+    Approved,
+    UnApproved,
+    Banned
+}

@@ -1,0 +1,8 @@
+namespace Zaltavan.EC.Subscriptions;
+
+public enum SubscriptionType
+{
+    DurationBased,
+    Extent,
+    RESOURCE_SUBSCRIPTION
+}
