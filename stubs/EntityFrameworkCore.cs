@@ -25,7 +25,6 @@ using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.Domain.Entities.Events.Distributed;
 using Volo.Abp.EntityFrameworkCore;
 using Volo.Abp.EventBus.Distributed;
-using Volo.Abp.Guids;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.ObjectMapping;
 using Volo.Abp.Timing;
@@ -180,7 +179,11 @@ namespace Volo.Abp.EntityFrameworkCore
         public void Map<TEntity, TEntityEto>() => EtoMappings[typeof(TEntity)] = typeof(TEntityEto);
     }
 
-    public abstract class AbpDbContext<TDbContext> : DbContext where TDbContext : DbContext
+    /// <summary>
+    /// Registered by convention; a unit of work takes its DbContext from its own scope, and a call
+    /// outside any unit of work gets one of its own.
+    /// </summary>
+    public abstract class AbpDbContext<TDbContext> : DbContext, ITransientDependency where TDbContext : DbContext
     {
         private readonly List<(Type EventType, object Entity)> _entityChanges = new();
 
@@ -196,7 +199,9 @@ namespace Volo.Abp.EntityFrameworkCore
 
         public static TDbContext Create(IServiceProvider serviceProvider, UnitOfWork unitOfWork)
         {
-            var dbContext = ActivatorUtilities.CreateInstance<TDbContext>(serviceProvider);
+            var dbContext = unitOfWork != null
+                ? serviceProvider.GetRequiredService<TDbContext>()
+                : ActivatorUtilities.CreateInstance<TDbContext>(serviceProvider);
             var abpDbContext = (AbpDbContext<TDbContext>)(object)dbContext;
             abpDbContext.ServiceProvider = serviceProvider;
             abpDbContext.UnitOfWork = unitOfWork;
@@ -556,11 +561,6 @@ namespace Volo.Abp.Uow
             {
                 _transaction.Rollback();
                 ReleaseTransaction();
-            }
-
-            foreach (var dbContext in _dbContexts.Values)
-            {
-                dbContext.Dispose();
             }
 
             _scope.Dispose();

@@ -1,5 +1,4 @@
-using System.Linq;
-using System.Threading.Tasks;
+using System;
 using Volo.Abp.Data;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.EventBus.Distributed;
@@ -7,15 +6,12 @@ using Volo.Abp.Identity;
 using Volo.Abp.SettingManagement;
 using Volo.Abp.Settings;
 using Xunit;
+using Zaltavan.EC.EntityFrameworkCore;
 using Zaltavan.EC.FaceToFacePays;
 using Zaltavan.EC.Payments;
 using Zaltavan.EC.Resources;
 using Zaltavan.EC.Storage;
 using Zaltavan.EC.Subscriptions;
-using System;
-using Zaltavan.School.Approvals;
-using EasyAbp.PaymentService.Payments;
-using Volo.Abp.Domain.Entities.Events.Distributed;
 
 namespace Zaltavan.EC.Tests;
 
@@ -51,6 +47,7 @@ public class ModuleStartTests : ECTestBase
         Assert.NotNull(Get<ISubscriptionPaymentRepository>());
         Assert.NotNull(Get<IRepository<FaceToFacePay, Guid>>());
         Assert.NotNull(Get<IRepository<IdentityUser, Guid>>());
+        Assert.NotNull(Get<ECDbContext>());
 
         Assert.NotNull(Get<PaymentCreatedEventHandler>());
         Assert.NotNull(Get<PaymentCompletedEventHandler>());

@@ -63,6 +63,8 @@ public class SubscriptionPaymentManagerTests : ECTestBase
         Assert.True(await manager.IsExistingSerialNumberAsync(null, "2024050000042"));
         Assert.False(await manager.IsExistingSerialNumberAsync(null, "2024050000044"));
         Assert.False(await manager.IsExistingSerialNumberAsync(Guid.NewGuid(), "2024050000042"));
+        Assert.Equal(3, await Get<ISubscriptionPaymentRepository>().GetCountAsync(filterText: "202405"));
+        Assert.Equal(0, await Get<ISubscriptionPaymentRepository>().GetCountAsync(number: "202405"));
     }
 
     [Fact]
