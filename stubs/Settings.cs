@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Localization;
@@ -62,6 +63,12 @@ namespace Volo.Abp.Settings
         public const string ProviderName = "G";
     }
 
+    /// <summary>Reads the value from the host's configuration, under "Settings:{name}".</summary>
+    public static class ConfigurationSettingValueProvider
+    {
+        public const string ProviderName = "C";
+    }
+
     public static class DefaultValueSettingValueProvider
     {
         public const string ProviderName = "D";
@@ -78,9 +85,11 @@ namespace Volo.Abp.Settings
     {
         private readonly ConcurrentDictionary<(string Name, string ProviderName, Guid? TenantId), string> _values = new();
         private readonly Lazy<Dictionary<string, SettingDefinition>> _definitions;
+        private readonly IConfiguration _configuration;
 
-        public SettingStore(IServiceProvider serviceProvider)
+        public SettingStore(IServiceProvider serviceProvider, IConfiguration configuration)
         {
+            _configuration = configuration;
             _definitions = new Lazy<Dictionary<string, SettingDefinition>>(() =>
             {
                 var definitions = new Dictionary<string, SettingDefinition>();
@@ -107,8 +116,8 @@ namespace Volo.Abp.Settings
         public void SetValue(string name, string providerName, Guid? tenantId, string value) => _values[(name, providerName, tenantId)] = value;
 
         /// <summary>
-        /// Asks the tenant value (when a tenant is given), then, with fallback, the global value and
-        /// the default, each only where the definition allows that provider.
+        /// Asks the tenant value (when a tenant is given), then, with fallback, the global value, the
+        /// configured value and the default, each only where the definition allows that provider.
         /// </summary>
         public string GetOrNull(string name, Guid? tenantId, bool fallback)
         {
@@ -134,6 +143,11 @@ namespace Volo.Abp.Settings
                 _values.TryGetValue((name, GlobalSettingValueProvider.ProviderName, null), out var globalValue))
             {
                 return globalValue;
+            }
+
+            if (Allows(ConfigurationSettingValueProvider.ProviderName) && _configuration["Settings:" + name] is { } configuredValue)
+            {
+                return configuredValue;
             }
 
             return Allows(DefaultValueSettingValueProvider.ProviderName) ? definition.DefaultValue : null;

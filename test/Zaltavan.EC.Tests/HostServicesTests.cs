@@ -22,7 +22,9 @@ public class HostServicesTests : ECTestBase
         ["Payments:FaceToFacePay:IsActive"] = "false",
         ["Payments:FreePay:IsActive"] = "True",
         ["Payments:PrepaymentPay:IsActive"] = "false",
-        ["Payments:WeChatPay:IsActive"] = "false"
+        ["Payments:WeChatPay:IsActive"] = "false",
+        ["Settings:EC.Subscription.MinimumPaymentPlacementInterval"] = "60",
+        ["Settings:EC.Subscription.SubscriptionExpireNotifyDayCount"] = "1"
     })
     {
     }
@@ -40,6 +42,13 @@ public class HostServicesTests : ECTestBase
     [Fact]
     public async Task The_EC_settings_give_their_defaults_and_a_tenant_its_own_value()
     {
+        // The host's configuration counts only where the definition names no providers.
+        Clock.FixedNow = new DateTime(2024, 5, 1, 10, 0, 0);
+        var userId = Guid.NewGuid();
+        await CreatePaymentAsync(Guid.NewGuid(), userId, 1m);
+        Clock.FixedNow = new DateTime(2024, 5, 1, 10, 0, 30);
+        Assert.False(await Get<ISubscriptionPaymentManager>().IsMinimumPaymentPlacementIntervalValidAsync(null, userId));
+
         var tenantId = Guid.NewGuid();
         var provider = Get<ISettingProvider>();
         await Get<ISettingManager>().SetForTenantAsync(tenantId, "EC.Subscription.SubscriptionExpireNotifyDayCount", "3");
