@@ -185,7 +185,7 @@ namespace Volo.Abp.EntityFrameworkCore
     /// </summary>
     public abstract class AbpDbContext<TDbContext> : DbContext, ITransientDependency where TDbContext : DbContext
     {
-        private readonly List<(Type EventType, object Entity)> _entityChanges = new();
+        private readonly List<(Type EventType, object Entity, Type EtoType)> _entityChanges = new();
 
         protected AbpDbContext(DbContextOptions<TDbContext> options) : base(options)
         {
@@ -260,10 +260,10 @@ namespace Volo.Abp.EntityFrameworkCore
             var result = await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
             var changes = _entityChanges.ToList();
             _entityChanges.Clear();
-            foreach (var (eventType, entity) in changes)
+            foreach (var (eventType, entity, etoType) in changes)
             {
-                var eto = ServiceProvider.GetRequiredService<IObjectMapper>().Map(entity.GetType(), ServiceProvider.GetRequiredService<IOptions<AbpDistributedEntityEventOptions>>().Value.EtoMappings[entity.GetType()], entity);
-                var eventData = Activator.CreateInstance(eventType.MakeGenericType(eto.GetType()), eto)!;
+                var eto = ServiceProvider.GetRequiredService<IObjectMapper>().Map(entity.GetType(), etoType, entity);
+                var eventData = Activator.CreateInstance(eventType.MakeGenericType(etoType), eto)!;
                 if (UnitOfWork != null)
                 {
                     UnitOfWork.AddEntityEvent(eventData);
@@ -341,9 +341,9 @@ namespace Volo.Abp.EntityFrameworkCore
                         break;
                 }
 
-                if (eventType != null && etoMappings.ContainsKey(entry.Entity.GetType()))
+                if (eventType != null && etoMappings.TryGetValue(entry.Entity.GetType(), out var etoType))
                 {
-                    _entityChanges.Add((eventType, entry.Entity));
+                    _entityChanges.Add((eventType, entry.Entity, etoType));
                 }
             }
         }
