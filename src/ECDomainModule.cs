@@ -18,7 +18,7 @@ public class ECDomainModule : AbpModule
     {
         context.Services.AddAbpDbContext<ECDbContext>(context.Services.GetConfiguration().GetConnectionString("Default"));
 
-        // SubscriptionUpdater listens to the created, updated and deleted events of subscription items.
+        // SubscriptionUpdater listens to the updated and deleted events of subscription items.
         context.Services.Configure<AbpDistributedEntityEventOptions>(options => options.Map<SubscriptionItem, SubscriptionItemEto>());
     }
 }

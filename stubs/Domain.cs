@@ -30,6 +30,11 @@ namespace Volo.Abp.Domain.Entities
         {
             Id = id;
         }
+
+        public override string ToString()
+        {
+            return $"[{GetType().Name}] Id = {Id}";
+        }
     }
 
     public interface IHasConcurrencyStamp

@@ -76,10 +76,11 @@ public abstract class ECTestBase : IDisposable
 
     protected Task<Subscription> CreateSubscriptionAsync(Guid resourceId, Guid userId, DateTime? beginDateUtc = null,
         DateTime? endDateUtc = null, int? count = null, int? remainingCount = null, Guid? resourceTypeId = null,
-        SubscriptionStatus state = SubscriptionStatus.Renewal, bool isInTrialPeriod = false) =>
+        SubscriptionStatus state = SubscriptionStatus.Renewal, bool isInTrialPeriod = false,
+        SubscriptionType subscriptionType = SubscriptionType.DurationBased) =>
         Get<SubscriptionManager>().CreateAsync(resourceId, resourceTypeId, userId, "subscription", "Subscription", isInTrialPeriod,
             default, state, true, null, SubscriptionPaymentStatus.PAID, false, null, 0m, 0m, 0m, 0m, "CNY",
-            SubscriptionType.DurationBased, beginDateUtc, endDateUtc, count: count, remainingCount: remainingCount);
+            subscriptionType, beginDateUtc, endDateUtc, count: count, remainingCount: remainingCount);
 
     protected Task<SubscriptionPayment> CreatePaymentAsync(Guid subscriptionId, Guid userId, decimal actualAmount,
         SubscriptionPaymentStatus paymentState = SubscriptionPaymentStatus.PAID, string number = null,

@@ -120,6 +120,32 @@ public class SubscriptionPaymentManagerTests : ECTestBase
     }
 
     [Fact]
+    public async Task Every_session_of_a_resource_subscription_counts_in_the_window_and_with_one_bound()
+    {
+        var manager = Get<ISubscriptionPaymentManager>();
+        var resource = await CreateResourceAsync("Violin", dailyPrice: 13m);
+        var begin = new DateTime(2024, 6, 1, 0, 0, 0, DateTimeKind.Utc);
+        var subscription = await CreateSubscriptionAsync(resource.Id, Guid.NewGuid(), begin,
+            subscriptionType: SubscriptionType.RESOURCE_SUBSCRIPTION);
+        foreach (var (mode, day, amount, refundable) in new[] { (SubscriptionConsumingMode.ASSIGNED, 2, 13m, true),
+            (SubscriptionConsumingMode.ASSIGNED, 3, 13m, false), (SubscriptionConsumingMode.VERIFIED, 4, 40m, true) })
+        {
+            await Get<SubscriptionItemManager>().CreateAsync(subscription.Id, null, resource.Id, null, null, Guid.NewGuid(),
+                SubscriptionItemStatus.Published, mode, 0, false, false, false, false, false, refundable, default,
+                startTime: begin.AddDays(day), belongDate: begin.AddDays(day), amount: amount);
+        }
+
+        var window = await manager.GetSubscriptionCurrentCumulativePaymentAmountAsync(null, subscription.Id, begin, begin.AddDays(9));
+        Assert.Equal(26m, window.AmountBySubscriptionItems);
+        Assert.Equal(2, window.ValidDaysBySubscriptionItems);
+        Assert.Equal(1, window.RefundableDaysBySubscriptionItems);
+        Assert.Equal(53m, window.RefundableAmountBySubscriptionItems);
+
+        var oneBound = await manager.GetSubscriptionCurrentCumulativePaymentAmountAsync(null, subscription.Id, begin, null);
+        Assert.Equal(40m, oneBound.RefundableAmountBySubscriptionItems);
+    }
+
+    [Fact]
     public async Task A_user_waits_the_minimum_interval_between_payment_orders()
     {
         var manager = Get<ISubscriptionPaymentManager>();
