@@ -36,7 +36,9 @@ public class PaymentCanceledEventHandler : IDistributedEventHandler<PaymentCance
             var subscriptionPayment =
                 await _subscriptionPaymentRepository.GetAsync(Guid.Parse(item.ItemKey));
             // Clearing PaymentId lets PaymentCreatedEventHandler accept a later payment, since it
-            // rejects any order already holding one.
+            // rejects any order already holding one. An order already linked to a newer payment
+            // keeps that link.
+            if (subscriptionPayment.PaymentId != eventData.Payment.Id) continue;
             subscriptionPayment.SetPaymentId(null);
 
             await _subscriptionPaymentRepository.UpdateAsync(subscriptionPayment);

@@ -21,9 +21,8 @@ public class SubscriptionPaymentPaymentChecker : ISubscriptionPaymentPaymentChec
     protected virtual Task<bool> IsPaymentPriceCorrectAsync(SubscriptionPayment subscriptionPayment,
         PaymentItemEto paymentItem)
     {
-        // The sign of ActualAmount is ignored, so -10 and 10 both match an original amount of 10.
-        // Apart from the sign, the values must be exactly equal.
-        return Task.FromResult<bool>(Math.Abs(subscriptionPayment.ActualAmount) == paymentItem.OriginalPaymentAmount);
+        // The values must be exactly equal, sign included.
+        return Task.FromResult<bool>(subscriptionPayment.ActualAmount == paymentItem.OriginalPaymentAmount);
     }
 
     protected virtual Task<bool> IsUserAllowedToPayAsync(SubscriptionPayment subscriptionPayment,

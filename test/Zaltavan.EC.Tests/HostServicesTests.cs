@@ -21,7 +21,6 @@ public class HostServicesTests : ECTestBase
         ["Payments:AliPay:IsActive"] = "true",
         ["Payments:FaceToFacePay:IsActive"] = "false",
         ["Payments:FreePay:IsActive"] = "True",
-        ["Payments:PrepaymentPay:IsActive"] = "false",
         ["Payments:WeChatPay:IsActive"] = "false",
         ["Settings:EC.Subscription.MinimumPaymentPlacementInterval"] = "60",
         ["Settings:EC.Subscription.SubscriptionExpireNotifyDayCount"] = "1"

@@ -56,11 +56,13 @@ public class PaymentEventTests : ECTestBase
         var paid = await CreateOrderAsync(state: SubscriptionPaymentStatus.Paid);
         var first = await CreateOrderAsync();
         var second = await CreateOrderAsync();
+        var refund = await CreateOrderAsync(-100m);
 
         await Assert.ThrowsAsync<SubscriptionPaymentIsInWrongStageException>(() => Bus.PublishAsync(new EntityCreatedEto<PaymentEto>(Payment(null, (linked, 100m)))));
         await Assert.ThrowsAsync<SubscriptionPaymentIsInWrongStageException>(() => Bus.PublishAsync(new EntityCreatedEto<PaymentEto>(Payment(null, (paid, 100m)))));
         await Assert.ThrowsAsync<InvalidPaymentException>(() => Bus.PublishAsync(new EntityCreatedEto<PaymentEto>(Payment(Guid.NewGuid(), (first, 100m)))));
         await Assert.ThrowsAsync<InvalidPaymentException>(() => Bus.PublishAsync(new EntityCreatedEto<PaymentEto>(Payment(null, (first, 100m), (second, 99m)))));
+        await Assert.ThrowsAsync<InvalidPaymentException>(() => Bus.PublishAsync(new EntityCreatedEto<PaymentEto>(Payment(null, (refund, 100m)))));
 
         Assert.Null((await ReloadAsync(first)).PaymentId);
         Assert.Null((await ReloadAsync(second)).PaymentId);
@@ -124,6 +126,9 @@ public class PaymentEventTests : ECTestBase
 
         var next = Payment(null, (order, 100m));
         await Bus.PublishAsync(new EntityCreatedEto<PaymentEto>(next));
+        Assert.Equal(next.Id, (await ReloadAsync(order)).PaymentId);
+
+        await Bus.PublishAsync(new PaymentCanceledEto(payment));
         Assert.Equal(next.Id, (await ReloadAsync(order)).PaymentId);
     }
 }

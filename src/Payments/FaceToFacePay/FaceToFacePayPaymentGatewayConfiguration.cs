@@ -19,7 +19,7 @@ public class FaceToFacePayPaymentGatewayConfiguration : IPaymentGatewayConfigura
     /// Read from configuration on every access, not cached, so a reloaded value takes effect on
     /// existing instances.
     /// </summary>
-    public bool IsActive => Configuration["Payments:FaceToFacePay:IsActive"].To<bool>();
+    public bool IsActive => Configuration["Payments:FaceToFacePay:IsActive"]?.To<bool>() ?? false;
 
     /// <summary>
     /// Only one-off payments go through this gateway.
