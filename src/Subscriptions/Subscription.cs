@@ -160,9 +160,9 @@ public class Subscription : FullAuditedAggregateRoot<Guid>, IMultiTenant
                 break;
             case Payments.ResourcePaymentType.CountRenew:
 
-                // A subscription with no end date gets one counted from now, which ends its
-                // unlimited time.
-                if (HasUnlimitedTimeSubscription())
+                // A subscription with no end date gets one counted from now when days are given,
+                // which ends its unlimited time.
+                if (HasUnlimitedTimeSubscription() && days > 0)
                 {
                     SubscriptionEndDateUtc = DateTime.Now.AddDays(days).ToUniversalTime();
                     SubscriptionEndDateUtc = SubscriptionEndDateUtc.Value.AddSeconds(-1);

@@ -147,6 +147,20 @@ public class SubscriptionManagerTests : ECTestBase
     }
 
     [Fact]
+    public async Task A_count_renewal_without_days_adds_the_count_and_keeps_an_open_end()
+    {
+        var resource = await CreateResourceAsync("Piano");
+        var open = await CreateSubscriptionAsync(resource.Id, Guid.NewGuid(), Begin, null, 5, 5);
+
+        await Get<ISubscriptionManager>().UpdateSubscriptionAsync(null, open.Id, true, false, PaymentPeriodType.Monthly,
+            resource.Id, ResourcePaymentType.CountRenew, null, null, null, 0, 2);
+        var stored = await Get<ISubscriptionRepository>().GetAsync(open.Id);
+        Assert.Null(stored.SubscriptionEndDateUtc);
+        Assert.False(stored.IsSubscriptionEnded());
+        Assert.Equal(7, stored.RemainingCount);
+    }
+
+    [Fact]
     public async Task An_exchange_moves_to_the_target_resource_and_records_an_upgrade_and_a_grant_a_renewal()
     {
         var resource = await CreateResourceAsync("Piano");
