@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Volo.Abp.EntityFrameworkCore;
 using Volo.Abp.Identity;
@@ -25,6 +28,18 @@ public class ECDbContext : AbpDbContext<ECDbContext>
 
     public ECDbContext(DbContextOptions<ECDbContext> options) : base(options)
     {
+    }
+
+    /// <summary>An updated subscription item carries its state before the change into its update event.</summary>
+    public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+    {
+        foreach (var entry in ChangeTracker.Entries<SubscriptionItem>().Where(e => e.State == EntityState.Modified).ToList())
+        {
+            entry.Entity.PreviousState = (await entry.GetDatabaseValuesAsync(cancellationToken))?
+                .GetValue<SubscriptionItemStatus>(nameof(SubscriptionItem.State));
+        }
+
+        return await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
     }
 
     /// <summary>String lengths as the entities' checks state them.</summary>
@@ -78,6 +93,7 @@ public class ECDbContext : AbpDbContext<ECDbContext>
             b.Property(x => x.StartTimeStr).HasMaxLength(SubscriptionItemConsts.MaxStartTimeStrLength);
             b.Property(x => x.EndTimeStr).HasMaxLength(SubscriptionItemConsts.MaxEndTimeStrLength);
             b.Property(x => x.ClassNames).HasMaxLength(SubscriptionItemConsts.MaxClassNamesLength);
+            b.Ignore(x => x.PreviousState);
         });
         builder.Entity<SubscriptionChange>(b => b.Property(x => x.Remark).HasMaxLength(128));
         builder.Entity<SubscriptionItemChange>(b => b.Property(x => x.Remark).HasMaxLength(SubscriptionItemChangeConsts.MaxRemarkLength));

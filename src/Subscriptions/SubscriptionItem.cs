@@ -17,6 +17,10 @@ public class SubscriptionItem : FullAuditedEntity<Guid>, IMultiTenant, IHasConcu
     public virtual string Name { get; set; }
     public virtual Guid ConsumerId { get; set; }
     public virtual SubscriptionItemStatus State { get; set; }
+    /// <summary>
+    /// The state before the change being saved; set by the DbContext on update and not stored.
+    /// </summary>
+    public virtual SubscriptionItemStatus? PreviousState { get; set; }
     public virtual SubscriptionConsumingMode ConsumingMode { get; set; }
     public virtual DateTime? PlannedDateTime { get; set; }
     public virtual DateTime? ConsumedDateTime { get; set; }

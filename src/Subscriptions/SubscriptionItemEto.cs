@@ -13,6 +13,7 @@ namespace Zaltavan.EC.Subscriptions
         public virtual string Name { get; set; }
         public virtual Guid ConsumerId { get; set; }
         public virtual SubscriptionItemStatus State { get; set; }
+        public virtual SubscriptionItemStatus? PreviousState { get; set; }
         public virtual SubscriptionConsumingMode ConsumingMode { get; set; }
         public virtual DateTime? PlannedDateTime { get; set; }
         public virtual DateTime? ConsumedDateTime { get; set; }

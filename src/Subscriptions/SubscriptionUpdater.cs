@@ -91,16 +91,17 @@ public class SubscriptionUpdater :
 
                 if (subscription != null)
                 {
-                    // Published, Approved and UnApproved each take one slot off the count; any
-                    // other state besides Banned leaves the count unchanged but still updates and
-                    // logs.
-                    if (eventData.Entity.State == SubscriptionItemStatus.Published
+                    // An update that changes the state to Published, Approved or UnApproved takes
+                    // one slot off the count; one that leaves the state as it was, or any other
+                    // state besides Banned, leaves the count unchanged but still updates and logs.
+                    var stateChanged = eventData.Entity.State != eventData.Entity.PreviousState;
+                    if (stateChanged && (eventData.Entity.State == SubscriptionItemStatus.Published
                         || eventData.Entity.State == SubscriptionItemStatus.Approved
-                        || eventData.Entity.State == SubscriptionItemStatus.UnApproved)
+                        || eventData.Entity.State == SubscriptionItemStatus.UnApproved))
                     {
                         subscription.RemainingCount = subscription.RemainingCount - 1;
                     }
-                    else if (eventData.Entity.State == SubscriptionItemStatus.Banned)
+                    else if (stateChanged && eventData.Entity.State == SubscriptionItemStatus.Banned)
                     {
                         // A banned item gives its slot back, for example a count of 2 becomes 3.
                         subscription.RemainingCount = subscription.RemainingCount + 1;

@@ -36,8 +36,12 @@ public class SubscriptionEventTests : ECTestBase
 
         item = await UpdateStateAsync(item, SubscriptionItemStatus.Published);
         Assert.Equal(3, await RemainingCountAsync(subscription.Id));
+        item = await UpdateStateAsync(item, SubscriptionItemStatus.Published);
+        Assert.Equal(3, await RemainingCountAsync(subscription.Id));
 
         await Get<SubscriptionItemObserverManager>().CreateAsync(item.Id, Guid.NewGuid(), DateTime.UtcNow, true, false, item.ConsumerId, false);
+        item = await UpdateStateAsync(item, SubscriptionItemStatus.Banned);
+        Assert.Equal(4, await RemainingCountAsync(subscription.Id));
         item = await UpdateStateAsync(item, SubscriptionItemStatus.Banned);
         Assert.Equal(4, await RemainingCountAsync(subscription.Id));
         Assert.Equal(0, await Get<ISubscriptionItemObserverRepository>().GetCountAsync(subscriptionItemId: item.Id));
