@@ -22,7 +22,7 @@ public class SubscriptionPaymentPaymentChecker : ISubscriptionPaymentPaymentChec
         PaymentItemEto paymentItem)
     {
         // The values must be exactly equal, sign included.
-        return Task.FromResult<bool>(subscriptionPayment.ActualAmount == paymentItem.OriginalPaymentAmount);
+        return Task.FromResult(subscriptionPayment.ActualAmount == paymentItem.OriginalPaymentAmount);
     }
 
     protected virtual Task<bool> IsUserAllowedToPayAsync(SubscriptionPayment subscriptionPayment,

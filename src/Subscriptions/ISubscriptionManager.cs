@@ -26,12 +26,12 @@ namespace Zaltavan.EC.Subscriptions
         Task CheckResourceAsync(Guid? resourceId, bool isInTrialPeriod);
 
         /// <summary>
-        /// The remaining day count is an Int32, so partial days are dropped before this call.
+        /// The remaining day count is an int, so partial days are dropped before this call.
         /// </summary>
-        Task<Decimal> GetUpgradePriceAsync(Resource currentResource, Resource targetResource, Int32 remainingDaysCount);
+        Task<decimal> GetUpgradePriceAsync(Resource currentResource, Resource targetResource, int remainingDaysCount);
 
         /// <summary>
-        /// Days is a Double while count is an Int32. A nullable trial flag or period type is
+        /// Days is a double while count is an int. A nullable trial flag or period type is
         /// allowed.
         /// </summary>
         Task<Subscription> UpdateSubscriptionAsync(
@@ -45,8 +45,8 @@ namespace Zaltavan.EC.Subscriptions
             DateTime? resourceBeginDateUtc,
             DateTime? resourceEndDateUtc,
             Guid? creatorUserId,
-            Double days,
-            Int32 count
+            double days,
+            int count
             );
 
         /// <summary>

@@ -112,8 +112,8 @@ public class LeaveSchoolRelevanceUpdater :
                                 && latestChange.Remark != null)
                             {
                                 var queryable = (await _subscriptionChangeRepository.GetQueryableAsync()).Where(x => x.SubscriptionId == s.Id 
-                                                                                                                  && (int)x.State == (int)originalSubscriptionState 
-                                                                                                                  && (int)x.ChangeReason == (int)latestChange.ChangeReason);
+                                                                                                                  && x.State == originalSubscriptionState 
+                                                                                                                  && x.ChangeReason == latestChange.ChangeReason);
 
                                 // Without an ordering this takes whichever matching record the
                                 // store returns first, which may not be the oldest.
@@ -189,8 +189,8 @@ public class LeaveSchoolRelevanceUpdater :
                                 && latestChange.Remark != null)
                             {
                                 var queryable = (await _subscriptionChangeRepository.GetQueryableAsync()).Where(x => x.SubscriptionId == s.Id
-                                                                                                                  && (int)x.State == (int)originalSubscriptionState
-                                                                                                                  && (int)x.ChangeReason == (int)latestChange.ChangeReason);
+                                                                                                                  && x.State == originalSubscriptionState
+                                                                                                                  && x.ChangeReason == latestChange.ChangeReason);
 
                                 var originalSubscriptionChange = await _asyncExecuter.FirstOrDefaultAsync(queryable);
 
