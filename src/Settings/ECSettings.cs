@@ -16,11 +16,11 @@ public static class ECSettings
         /// <summary>
         /// 收付款地点最小收款间隔
         /// </summary>
-        public const string MinimumPaymentPlacementInterval = $"EC.FaceToFacePay.MinimumPaymentPlacementInterval";
+        public const string MinimumPaymentPlacementInterval = $"{Prefix}.FaceToFacePay.MinimumPaymentPlacementInterval";
         /// <summary>
         /// 变更收付款地点收付款标识间隔
         /// </summary>
-        public const string RegeneratePaymentGuidInterval = $"EC.FaceToFacePay.RegeneratePaymentGuidInterval";
+        public const string RegeneratePaymentGuidInterval = $"{Prefix}.FaceToFacePay.RegeneratePaymentGuidInterval";
     }
     /// <summary>
     /// Text-message switches and template ids. Each notice has one key for the subscriber and one
@@ -29,15 +29,15 @@ public static class ECSettings
     /// </summary>
     public static class SmsSender
     {
-        public const string SmsSenderPrefix = $".SmsSender";
+        public const string SmsSenderPrefix = ".SmsSender";
         /// <summary>
         /// 是否启用短信通知
         /// </summary>
-        public const string Enabled = $"EC.SmsSender.Enabled";
+        public const string Enabled = $"{Prefix}{SmsSenderPrefix}.Enabled";
         /// <summary>
         /// 短信签名
         /// </summary>
-        public const string SmsSign = $"EC.SmsSender.SmsSign";
+        public const string SmsSign = $"{Prefix}{SmsSenderPrefix}.SmsSign";
         /// <summary>
         /// Template ids for subscription events: created, extended, extension rolled back, about to
         /// expire and expired. OneTimeOneDay keys cover single-day, one-time subscriptions.
@@ -47,67 +47,67 @@ public static class ECSettings
             /// <summary>
             /// 订阅创建成功短信（按量）
             /// </summary>
-            public const string CreatedToSubscriberTemplateId = $"EC.SmsSender.Subscription.CreatedToSubscriberTemplateId";
+            public const string CreatedToSubscriberTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.CreatedToSubscriberTemplateId";
             /// <summary>
             /// 订阅创建成功短信-付款人（按量）
             /// </summary>
-            public const string CreatedToSubscriberContactPersonTemplateId = $"EC.SmsSender.Subscription.CreatedToSubscriberContactPersonTemplateId";
+            public const string CreatedToSubscriberContactPersonTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.CreatedToSubscriberContactPersonTemplateId";
             /// <summary>
             /// 单次单日订阅创建成功短信
             /// </summary>
-            public const string OneTimeOneDayCreatedToSubscriberTemplateId = $"EC.SmsSender.Subscription.OneTimeOneDay.CreatedToSubscriberTemplateId";
+            public const string OneTimeOneDayCreatedToSubscriberTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.OneTimeOneDay.CreatedToSubscriberTemplateId";
             /// <summary>
             /// 单次单日订阅创建成功短信-付款人
             /// </summary>
-            public const string OneTimeOneDayCreatedToSubscriberContactPersonTemplateId = $"EC.SmsSender.Subscription.OneTimeOneDay.CreatedToSubscriberContactPersonTemplateId";
+            public const string OneTimeOneDayCreatedToSubscriberContactPersonTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.OneTimeOneDay.CreatedToSubscriberContactPersonTemplateId";
             /// <summary>
             /// 订阅续费成功短信（按量）
             /// </summary>
-            public const string ExtendedToSubscriberTemplateId = $"EC.SmsSender.Subscription.ExtendedToSubscriberTemplateId";
+            public const string ExtendedToSubscriberTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.ExtendedToSubscriberTemplateId";
             /// <summary>
             /// 订阅续费成功短信-付款人（按量）
             /// </summary>
-            public const string ExtendedToSubscriberContactPersonTemplateId = $"EC.SmsSender.Subscription.ExtendedToSubscriberContactPersonTemplateId";
+            public const string ExtendedToSubscriberContactPersonTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.ExtendedToSubscriberContactPersonTemplateId";
             /// <summary>
             /// 订阅创建成功短信（按次）
             /// </summary>
-            public const string CreatedToSubscriberTemplateId_ByTimes = $"EC.SmsSender.Subscription.CreatedToSubscriberTemplateId_ByTimes";
+            public const string CreatedToSubscriberTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.CreatedToSubscriberTemplateId_ByTimes";
             /// <summary>
             /// 订阅创建成功短信-付款人（按次）
             /// </summary>
-            public const string CreatedToSubscriberContactPersonTemplateId_ByTimes = $"EC.SmsSender.Subscription.CreatedToSubscriberContactPersonTemplateId_ByTimes";
+            public const string CreatedToSubscriberContactPersonTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.CreatedToSubscriberContactPersonTemplateId_ByTimes";
             /// <summary>
             /// 订阅续费成功短信（按次）
             /// </summary>
-            public const string ExtendedToSubscriberTemplateId_ByTimes = $"EC.SmsSender.Subscription.ExtendedToSubscriberTemplateId_ByTimes";
+            public const string ExtendedToSubscriberTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.ExtendedToSubscriberTemplateId_ByTimes";
             /// <summary>
             /// 订阅续费成功短信-付款人（按次）
             /// </summary>
-            public const string ExtendedToSubscriberContactPersonTemplateId_ByTimes = $"EC.SmsSender.Subscription.ExtendedToSubscriberContactPersonTemplateId_ByTimes";
+            public const string ExtendedToSubscriberContactPersonTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.ExtendedToSubscriberContactPersonTemplateId_ByTimes";
             /// <summary>
             /// 订阅回退续费成功短信
             /// </summary>
-            public const string RollbackExtendedToSubscriberTemplateId = $"EC.SmsSender.Subscription.RollbackExtendedToSubscriberTemplateId";
+            public const string RollbackExtendedToSubscriberTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.RollbackExtendedToSubscriberTemplateId";
             /// <summary>
             /// 订阅回退续费成功短信-付款人
             /// </summary>
-            public const string RollbackExtendedToSubscriberContactPersonTemplateId = $"EC.SmsSender.Subscription.RollbackExtendedToSubscriberContactPersonTemplateId";
+            public const string RollbackExtendedToSubscriberContactPersonTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.RollbackExtendedToSubscriberContactPersonTemplateId";
             /// <summary>
             /// 订阅即将到期提醒短信
             /// </summary>
-            public const string SubscriptionWillExpireNotifyToSubscriberTemplateId = $"EC.SmsSender.Subscription.SubscriptionWillExpireNotifyToSubscriberTemplateId";
+            public const string SubscriptionWillExpireNotifyToSubscriberTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionWillExpireNotifyToSubscriberTemplateId";
             /// <summary>
             /// 订阅即将到期提醒短信 - 监护人
             /// </summary>
-            public const string SubscriptionWillExpireNotifyToSubscriberParentsTemplateId = $"EC.SmsSender.Subscription.SubscriptionWillExpireNotifyToSubscriberParentsTemplateId";
+            public const string SubscriptionWillExpireNotifyToSubscriberParentsTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionWillExpireNotifyToSubscriberParentsTemplateId";
             /// <summary>
             /// 订阅到期提醒短信
             /// </summary>
-            public const string SubscriptionExpiredNotifyToSubscriberTemplateId = $"EC.SmsSender.Subscription.SubscriptionExpiredNotifyToSubscriberTemplateId";
+            public const string SubscriptionExpiredNotifyToSubscriberTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionExpiredNotifyToSubscriberTemplateId";
             /// <summary>
             /// 订阅到期提醒短信 - 监护人
             /// </summary>
-            public const string SubscriptionExpiredNotifyToSubscriberParentsTemplateId = $"EC.SmsSender.Subscription.SubscriptionExpiredNotifyToSubscriberParentsTemplateId";
+            public const string SubscriptionExpiredNotifyToSubscriberParentsTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionExpiredNotifyToSubscriberParentsTemplateId";
             /// <summary>
             /// Template ids sent when a subscription item is consumed, or when a by-count
             /// consumption is undone. Undo keys exist only in the _ByTimes form.
@@ -117,27 +117,27 @@ public static class ECSettings
                 /// <summary>
                 /// 订阅项消费通知短信（按量）
                 /// </summary>
-                public const string ConsumedNotifyToSubscriberTemplateId = $"EC.SmsSender.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberTemplateId";
+                public const string ConsumedNotifyToSubscriberTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberTemplateId";
                 /// <summary>
                 /// 订阅项消费通知短信 - 监护人（按量）
                 /// </summary>
-                public const string ConsumedNotifyToSubscriberParentsTemplateId = $"EC.SmsSender.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberParentsTemplateId";
+                public const string ConsumedNotifyToSubscriberParentsTemplateId = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberParentsTemplateId";
                 /// <summary>
                 /// 订阅项消费通知短信（按次）
                 /// </summary>
-                public const string ConsumedNotifyToSubscriberTemplateId_ByTimes = $"EC.SmsSender.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberTemplateId_ByTimes";
+                public const string ConsumedNotifyToSubscriberTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberTemplateId_ByTimes";
                 /// <summary>
                 /// 订阅项消费通知短信 - 监护人（按次）
                 /// </summary>
-                public const string ConsumedNotifyToSubscriberParentsTemplateId_ByTimes = $"EC.SmsSender.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberParentsTemplateId_ByTimes";
+                public const string ConsumedNotifyToSubscriberParentsTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionItem.ConsumedNotifyToSubscriberParentsTemplateId_ByTimes";
                 /// <summary>
                 /// 订阅项撤销消费通知短信（按次）
                 /// </summary>
-                public const string UndoConsumeNotifyToSubscriberTemplateId_ByTimes = $"EC.SmsSender.Subscription.SubscriptionItem.UndoConsumeNotifyToSubscriberTemplateId_ByTimes";
+                public const string UndoConsumeNotifyToSubscriberTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionItem.UndoConsumeNotifyToSubscriberTemplateId_ByTimes";
                 /// <summary>
                 /// 订阅项撤销消费通知短信 - 监护人（按次）
                 /// </summary>
-                public const string UndoConsumeNotifyToSubscriberParentsTemplateId_ByTimes = $"EC.SmsSender.Subscription.SubscriptionItem.UndoConsumeNotifyToSubscriberParentsTemplateId_ByTimes";
+                public const string UndoConsumeNotifyToSubscriberParentsTemplateId_ByTimes = $"{Prefix}{SmsSenderPrefix}.Subscription.SubscriptionItem.UndoConsumeNotifyToSubscriberParentsTemplateId_ByTimes";
             }
         }
     }
@@ -148,35 +148,35 @@ public static class ECSettings
     /// </summary>
     public static class SmsTencentCloudSettings
     {
-        private const string Prefix = $"Sms.TencentCloud";
+        private const string Prefix = "Sms.TencentCloud";
         /// <summary>
         /// 终端节点，参考：https://cloud.tencent.com/document/product/382/52071#.E5.8C.97.E4.BA.AC
         /// </summary>
-        public const string EndPoint = $"Sms.TencentCloud.EndPoint";
+        public const string EndPoint = $"{Prefix}.EndPoint";
         /// <summary>
         /// 默认密钥标识，参考：https://console.cloud.tencent.com/cam/capi
         /// </summary>
-        public const string DefaultSecretId = $"Sms.TencentCloud.DefaultSecretId";
+        public const string DefaultSecretId = $"{Prefix}.DefaultSecretId";
         /// <summary>
         /// 默认密钥，参考：https://console.cloud.tencent.com/cam/capi
         /// </summary>
-        public const string DefaultSecretKey = $"Sms.TencentCloud.DefaultSecretKey";
+        public const string DefaultSecretKey = $"{Prefix}.DefaultSecretKey";
         /// <summary>
         /// 默认的短信应用 ID（SDK AppID）
         /// </summary>
-        public const string DefaultSmsSdkAppid = $"Sms.TencentCloud.DefaultSmsSdkAppid";
+        public const string DefaultSmsSdkAppid = $"{Prefix}.DefaultSmsSdkAppid";
         /// <summary>
         /// 默认短信签名内容
         /// </summary>
-        public const string DefaultSign = $"Sms.TencentCloud.DefaultSign";
+        public const string DefaultSign = $"{Prefix}.DefaultSign";
         /// <summary>
         /// 默认的用户的 session 内容
         /// </summary>
-        public const string DefaultExtendCode = $"Sms.TencentCloud.DefaultExtendCode";
+        public const string DefaultExtendCode = $"{Prefix}.DefaultExtendCode";
         /// <summary>
         /// 默认的发送者 ID
         /// </summary>
-        public const string DefaultSenderId = $"Sms.TencentCloud.DefaultSenderId";
+        public const string DefaultSenderId = $"{Prefix}.DefaultSenderId";
     }
     /// <summary>
     /// Subscription rules: expiry notice lead time, charging mode, pause and resume, billing
@@ -212,11 +212,11 @@ public static class ECSettings
         /// <summary>
         /// 收付款地点最小收款间隔
         /// </summary>
-        public const string MinimumPaymentPlacementInterval = $"EC.Subscription.MinimumPaymentPlacementInterval";
+        public const string MinimumPaymentPlacementInterval = $"{Prefix}.Subscription.MinimumPaymentPlacementInterval";
         /// <summary>
         /// 变更收付款地点收付款标识间隔
         /// </summary>
-        public const string RegeneratePaymentGuidInterval = $"EC.Subscription.RegeneratePaymentGuidInterval";
+        public const string RegeneratePaymentGuidInterval = $"{Prefix}.Subscription.RegeneratePaymentGuidInterval";
         /// <summary>
         /// 允许透支
         /// </summary>
