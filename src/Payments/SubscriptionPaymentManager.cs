@@ -9,6 +9,7 @@ using Volo.Abp.Uow;
 using System.Data;
 using Microsoft.Extensions.Logging;
 using Zaltavan.Core;
+using Zaltavan.EC.Settings;
 
 namespace Zaltavan.EC.Payments
 {
@@ -177,16 +178,16 @@ namespace Zaltavan.EC.Payments
                 var subscriptionPayment = await AsyncExecuter.FirstOrDefaultAsync(queryable);
                 if (subscriptionPayment != null)
                 {
-                    string largetsSN = subscriptionPayment.Number;
-                    if (!string.IsNullOrEmpty(largetsSN))
+                    string latestSN = subscriptionPayment.Number;
+                    if (!string.IsNullOrEmpty(latestSN))
                     {
                         // Assumes the last seven characters of the number are digits. int.Parse
                         // throws on anything else, and Substring throws if the number is shorter
                         // than seven characters.
-                        int currentNumber = int.Parse(largetsSN.Substring((largetsSN.Length - 7), 7));
+                        int currentNumber = int.Parse(latestSN.Substring((latestSN.Length - 7), 7));
                         // A number from an earlier month restarts the counter, so the first number
                         // of a new month ends in 0000001.
-                        if (largetsSN.Substring(0, 6) != datePrefix)
+                        if (latestSN.Substring(0, 6) != datePrefix)
                         {
                             currentNumber = 0;
                         }
@@ -477,7 +478,7 @@ namespace Zaltavan.EC.Payments
                         {
                             if (subscription.SubscriptionBeginDateUtc != null)
                             {
-                                beginDate = (DateTime)subscription.SubscriptionBeginDateUtc;
+                                beginDate = subscription.SubscriptionBeginDateUtc;
                             }
                         }
                         else if (beginDate != null)
@@ -488,7 +489,7 @@ namespace Zaltavan.EC.Payments
                         {
                             if (subscription.SubscriptionEndDateUtc != null)
                             {
-                                endDate = (DateTime)subscription.SubscriptionEndDateUtc;
+                                endDate = subscription.SubscriptionEndDateUtc;
                             }
                         }
                         else if (endDate != null)
@@ -790,12 +791,12 @@ namespace Zaltavan.EC.Payments
             {
                 // A tenant reads its own stored value. GetOrNullForTenantAsync may not fall back
                 // to global defaults the way the setting provider does for the host.
-                setting = await _settingManager.GetOrNullForTenantAsync("EC.Subscription.MinimumPaymentPlacementInterval", (Guid)tenantId);
+                setting = await _settingManager.GetOrNullForTenantAsync(ECSettings.Subscription.MinimumPaymentPlacementInterval, (Guid)tenantId);
                 minimumPaymentPlacementInterval = setting?.To<int>();
             }
             else
             {
-                setting = await _settingProvider.GetOrNullAsync("EC.Subscription.MinimumPaymentPlacementInterval");
+                setting = await _settingProvider.GetOrNullAsync(ECSettings.Subscription.MinimumPaymentPlacementInterval);
                 minimumPaymentPlacementInterval = setting?.To<int>();
             }
 

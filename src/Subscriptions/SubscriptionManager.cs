@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Zaltavan.EC.Localization;
 using Zaltavan.EC.Payments;
 using Zaltavan.EC.Resources;
+using Zaltavan.EC.Settings;
 using Volo.Abp;
 using Volo.Abp.Domain.Services;
 using Volo.Abp.DependencyInjection;
@@ -217,9 +218,9 @@ public class SubscriptionManager(ISubscriptionRepository subscriptionRepository,
     {
         using (_currentTenant.Change(tenantId))
         {
-            var userResource = await _subscriptionRepository.GetCountAsync(resourceId: resourceId, appUserId: userId);
+            var subscriptionCount = await _subscriptionRepository.GetCountAsync(resourceId: resourceId, appUserId: userId);
 
-            if (userResource > 0)
+            if (subscriptionCount > 0)
             {
                 return true;
             }
@@ -273,9 +274,9 @@ public class SubscriptionManager(ISubscriptionRepository subscriptionRepository,
         {
             int fullYears = remainingDaysCount / 365;
             remainingDaysCount %= 365;
-            var CalculatedMonthlyPrice = GetMonthlyCalculatedPrice(currentResource, targetResource, remainingDaysCount);
-            var CalculatedAnnualPrice = GetAnnualCalculatedPrice(currentResource, targetResource, fullYears);
-            totalDifference = CalculatedMonthlyPrice + CalculatedAnnualPrice;
+            var calculatedMonthlyPrice = GetMonthlyCalculatedPrice(currentResource, targetResource, remainingDaysCount);
+            var calculatedAnnualPrice = GetAnnualCalculatedPrice(currentResource, targetResource, fullYears);
+            totalDifference = calculatedMonthlyPrice + calculatedAnnualPrice;
         }
         else
         {
@@ -363,14 +364,13 @@ public class SubscriptionManager(ISubscriptionRepository subscriptionRepository,
                 // The charging mode is read from tenant settings when a tenant is given, otherwise
                 // from the current setting context; the parsed value does not affect the update
                 // below.
-                var tt = tenantId != null 
+                var chargingModeSetting = tenantId != null 
                     ? await _settingManager
-                    .GetOrNullForTenantAsync("EC.Subscription.SubscriptionChargingMode", tenantId.Value, true)
+                    .GetOrNullForTenantAsync(ECSettings.Subscription.SubscriptionChargingMode, tenantId.Value, true)
                     : await _settingProvider
-                    .GetOrNullAsync("EC.Subscription.SubscriptionChargingMode")
-                    ?? null;
+                    .GetOrNullAsync(ECSettings.Subscription.SubscriptionChargingMode);
 
-                int? chargeMode = tt != null ? tt.To<int>() : null;
+                int? chargeMode = chargingModeSetting != null ? chargingModeSetting.To<int>() : null;
 
                 // Non-cycle payments let the entity derive its new dates and counts from the
                 // payment type, days and count.
@@ -477,14 +477,14 @@ public class SubscriptionManager(ISubscriptionRepository subscriptionRepository,
 
             var mustBeSubscribedResourceTypes = await _resourceTypeRepository.GetListAsync(rt => rt.IsMustBeSubscribed == true); //必须订阅的资源类别
 
-                var userSubscriptionCount = await AsyncExecuter.ToListAsync((await _subscriptionRepository.GetQueryableAsync())
+                var userSubscriptions = await AsyncExecuter.ToListAsync((await _subscriptionRepository.GetQueryableAsync())
                     .Where(s => s.AppUserId == userId));
 
-                if (userSubscriptionCount.Count > 0)
+                if (userSubscriptions.Count > 0)
                 {
                     foreach (var item in mustBeSubscribedResourceTypes)
                     {
-                        var userSubscribeCount = userSubscriptionCount.Where(us => us.ResourceTypeId == item.Id).Count();
+                        var userSubscribeCount = userSubscriptions.Where(us => us.ResourceTypeId == item.Id).Count();
                         if (userSubscribeCount < 1)
                         {
                             userNotSubscribedResourceTypes.Add(item);   //添加到未订阅的资源类型中
@@ -546,7 +546,7 @@ public class SubscriptionManager(ISubscriptionRepository subscriptionRepository,
     {
         using (_currentTenant.Change(tenantId))
         {
-            var us = new SubscriptionChange
+            var subscriptionChange = new SubscriptionChange
             {
                 TenantId = tenantId,
                 SubscriptionId = subscriptionId,
@@ -556,9 +556,9 @@ public class SubscriptionManager(ISubscriptionRepository subscriptionRepository,
                 Remark = remark
             };
 
-            await _subscriptionChangeRepository.InsertAsync(us, true);
+            await _subscriptionChangeRepository.InsertAsync(subscriptionChange, true);
 
-            Logger.LogInformation($"Subscription with Id {subscriptionId} generated a change with reason {us.ChangeReason}");
+            Logger.LogInformation($"Subscription with Id {subscriptionId} generated a change with reason {subscriptionChange.ChangeReason}");
         }
     }
 }
